@@ -1,0 +1,151 @@
+using System;
+using System.Text;
+using System.IO;
+using System.Runtime.InteropServices;
+
+namespace dormetro.tds.Common
+{
+    public sealed class GlobalClass:IDisposable
+    {
+
+        [DllImport("kernel32")]
+        private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
+
+        [DllImport("kernel32")]
+        private static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int siae, string filePath);
+
+        /// <summary>
+        /// 读配置文件
+        /// </summary>
+        /// <param name="strSection">节点名</param>
+        /// <param name="strKey">键名</param>
+        /// <returns>键值</returns>
+        public static string GetString(string configFileName, string strSection, string strKey)
+        {
+            StringBuilder strTemp = new StringBuilder(255);
+            string sFileName = Directory.GetCurrentDirectory() + "\\" + configFileName + ".ini";
+            if (!File.Exists(sFileName))
+            {
+                return "null";
+            }
+
+            string section = strSection;
+            string key = strKey;
+            int i = GetPrivateProfileString(section, key, "null", strTemp, 255, sFileName);
+            return strTemp.ToString();
+
+        }
+        public static void SetString(string configFileName, string strSection, string strKey, string strValue)
+        {
+            string sFileName = Directory.GetCurrentDirectory() + "\\" + configFileName + ".ini";
+
+            //// 如果配置文件不存在,以默认文件名建立
+            if (!File.Exists(sFileName))
+            {
+                Stream ostream = new FileStream(sFileName, FileMode.CreateNew, FileAccess.Write);
+                StreamWriter swriter = new StreamWriter(ostream);
+                swriter.WriteLine("[" + strSection + "]");
+                swriter.Close();
+                ostream.Close();
+            }
+
+            string section = strSection;
+            string key = strKey;
+            string val = strValue;
+            WritePrivateProfileString(section, key, val, sFileName);
+        }
+
+        /// <summary>
+        /// 读配置文件
+        /// </summary>
+        /// <param name="strSection">节点名</param>
+        /// <param name="strKey">键名</param>
+        /// <returns>键值</returns>
+        public static string GetStringFromini(string configFileName, string strSection, string strKey)
+        {
+            StringBuilder strTemp = new StringBuilder(255);
+            string sFileName = configFileName;
+            if (!File.Exists(configFileName))
+            {
+                return "";
+            }
+            string section = strSection;
+            string key = strKey;
+            int i = GetPrivateProfileString(section, key, "null", strTemp, 255, sFileName);
+            return strTemp.ToString();
+
+        }
+        public static void SetStringToini(string configFileName, string strSection, string strKey, string strValue)
+        {
+            string sFileName = configFileName;
+
+            //// 如果配置文件不存在,以默认文件名建立
+            if (!File.Exists(sFileName))
+            {
+                Stream ostream = new FileStream(sFileName, FileMode.CreateNew, FileAccess.Write);
+                StreamWriter swriter = new StreamWriter(ostream);
+                swriter.WriteLine("[" + strSection + "]");
+                swriter.Close();
+                ostream.Close();
+            }
+
+            string section = strSection;
+            string key = strKey;
+            string val = strValue;
+            WritePrivateProfileString(section, key, val, sFileName);
+        }
+
+        /// <summary>
+        /// 获取字段类型类型值
+        /// </summary>
+        /// <param name="propertyType">字段类型</param>
+        /// <returns>示例值对象</returns>
+        public static object GetDefaultValue(Type propertyType)
+        {
+            object value = null;
+            switch (propertyType.Name)
+            {
+                case "String":
+                    value = string.Empty;
+                    break;
+                case "Int16":
+                    value = (Int16)0;
+                    break;
+                case "Int32":
+                    value = (Int32)0;
+                    break;
+                case "Int64":
+                    value = (Int64)0;
+                    break;
+                case "Decimal":
+                    value = (Decimal)0;
+                    break;
+                case "DateTime":
+                    value = (DateTime)new DateTime();
+                    break;
+                case "Boolean":
+                    value = (Boolean)false;
+                    break;
+            }
+            return value;
+        }
+
+
+        public static decimal Round(decimal d, int decimals)
+        {
+            if (d < 0)
+            {
+                return Math.Round(d + (5 / Convert.ToDecimal(Math.Pow(10, decimals + 1))), decimals, MidpointRounding.AwayFromZero);
+            }
+            else
+            {
+                return Math.Round(d, decimals, MidpointRounding.AwayFromZero);
+            }
+        }
+
+        public void Dispose()
+        {
+            
+        }
+    }
+}

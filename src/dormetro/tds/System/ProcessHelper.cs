@@ -1,0 +1,7 @@
+namespace dormetro.tds.System
+{
+    public class ProcessHelper
+    {
+        
+    }
+}
