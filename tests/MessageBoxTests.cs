@@ -19,5 +19,13 @@ namespace dormetro.tds.Tests
             Exception ex = new Exception("outer", new Exception("inner"));
             Assert.Equal("outer\ninner\n7\n\n53", MessageBoxes.Capture(() => MessageBoxHelper.MessageBoxError(7, ex, "p"))[1]);
         }
+
+        [Fact]
+        public void ErrorsByCodeOrByFormShowTheExceptionMessage()
+        {
+            Exception ex = new Exception("失败");
+            Assert.Equal(new[] { MessageBoxHelper.MESSAGEBOXCAPTION, "失败\n9" }, MessageBoxes.Capture(() => MessageBoxHelper.MessageBoxError(9, ex)));
+            Assert.Equal(new[] { MessageBoxHelper.MESSAGEBOXCAPTION, "失败" }, MessageBoxes.Capture(() => MessageBoxHelper.MessageBoxError(new object(), ex)));
+        }
     }
 }

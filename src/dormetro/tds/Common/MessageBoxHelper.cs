@@ -172,6 +172,10 @@ namespace dormetro.tds.Common
 
         public static void MessageBoxError(int code, Exception ex)
         {
+            string vstr = "";
+            vstr = CommonControlSource.ReturnInfoByCode(code);
+            vstr = ex.Message.ToString() + "\n" + vstr;
+            MessageBox.Show(vstr, MESSAGEBOXCAPTION, MessageBoxButtons.OK, MessageBoxIcon.Hand);
         }
 
         public static void MessageBoxWarning(int code, Exception ex)
@@ -254,6 +258,7 @@ namespace dormetro.tds.Common
         }
         public static void MessageBoxError(object formObj, Exception ex)
         {
+            MessageBoxError(ex.Message);
         }
 
         #endregion
