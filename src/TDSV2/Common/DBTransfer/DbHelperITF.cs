@@ -467,7 +467,7 @@ namespace TDSV2.Common.DBTransfer
             CreateProcParaList(command, inParaList, ParameterDirection.Input);
             CreateProcParaList(command, outParaList, ParameterDirection.Output);
             command.ExecuteNonQuery();
-            foreach (string paraname in outParaList.Keys)
+            foreach (string paraname in new List<string>(outParaList.Keys))
             {
                 outParaList[paraname] = command.Parameters[paraname].Value;
             }

@@ -193,7 +193,7 @@ namespace TDSV2.Common.DBTransfer
             CreateProcParaList(command, outParaList, ParameterDirection.Output);
             CreateProcParaList(command, returnPara, ParameterDirection.ReturnValue);
             command.ExecuteNonQuery();
-            foreach (string paraname in outParaList.Keys)
+            foreach (string paraname in new List<string>(outParaList.Keys))
             {
                 outParaList[paraname] = command.Parameters[paraname].Value;
             }
@@ -215,7 +215,7 @@ namespace TDSV2.Common.DBTransfer
 
             da.Fill(ds);
 
-            foreach (string paraname in outParaList.Keys)
+            foreach (string paraname in new List<string>(outParaList.Keys))
             {
                 outParaList[paraname] = command.Parameters[paraname].Value;
             }
