@@ -117,6 +117,16 @@ namespace dormetro.tds.Tests
         }
 
         [Fact]
+        public void MergeUpdatesRowsWhoseKeyExistsAndInsertsTheOthers()
+        {
+            Fresh("people", "id int primary key, name varchar(20), amount decimal(10,2), born datetime");
+            Run(db => db.InsertDataTableToDb(People(new object[] { 1, "old", 1m, DateTime.Today })));
+            SqlDbHelperITF closed = new SqlDbHelperITF(ConnStr);
+            Assert.True(closed.MegerDataTableToDb(People(new object[] { 1, "updated", 2m, DateTime.Today }, new object[] { 2, "inserted", 3m, DateTime.Today })));
+            Assert.Equal(new[] { "updated", "inserted" }, Names("select name from people order by id"));
+        }
+
+        [Fact]
         public void ExistenceChecksWithAndWithoutParameters()
         {
             Fresh("people", "id int primary key, name varchar(20), amount decimal(10,2), born datetime");

@@ -379,8 +379,10 @@ namespace TDSV2.Common.DBTransfer
             DataTable existData = new DataTable();
             DataTable notExistData = new DataTable();
             this.SplitDataTable(table, out existData, out notExistData);
+            this._Conn.Open();
             this.UpdateDataTableToDb(existData);
             this.InsertDataTableToDb(notExistData);
+            this._Conn.Close();
             return success;
         }
 
