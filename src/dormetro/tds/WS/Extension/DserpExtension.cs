@@ -61,12 +61,15 @@ namespace dormetro.tds.WS.Extension
 
         public void ChangeXMLToDserp(SoapMessage message)
         {
-
+            // No DSERP format is defined, so the hooks pass the XML on unchanged.
+            newStream.Position = 0;
+            newStream.CopyTo(oldStream);
         }
 
         public void ChangeXMLToSoap(SoapMessage message)
         {
-
+            oldStream.CopyTo(newStream);
+            newStream.Position = 0;
         }
  
         public void WriteOutput(SoapMessage message)
@@ -78,7 +81,7 @@ namespace dormetro.tds.WS.Extension
 
         public void WriteInput(SoapMessage message)
         {
-
+            ChangeXMLToSoap(message);
         }
 
     }
