@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
 # Builds the library and runs its tests under Mono: ./build.sh test
+# or its example: ./build.sh example
 # Installs what is missing first (Debian packages; NuGet packages come with the build), and
 # starts MariaDB and the SQL Server stand-in (stubs/SqlServer) for the time of the run.
 set -euo pipefail
@@ -34,7 +35,7 @@ start_services() {
         started_mariadb=1
     fi
     mariadb -e "CREATE DATABASE IF NOT EXISTS tds; CREATE USER IF NOT EXISTS 'tds'@'%' IDENTIFIED BY 'tds'; GRANT ALL ON tds.* TO 'tds'@'%';"
-    dotnet build stubs/SqlServer/SqlServer.csproj
+    dotnet build -v q -nologo stubs/SqlServer/SqlServer.csproj
     dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll &
     stand_in=$!
     for _ in $(seq 100); do
@@ -51,8 +52,13 @@ case "${1:-test}" in
         dotnet build src/dormetro/tds/System/dormetro.tds.System.csproj
         xvfb-run -a dotnet test tests/Tests.csproj
         ;;
+    example)
+        start_services
+        dotnet build -v q -nologo example/Example.csproj
+        (cd example/bin/Debug/net48 && mono Example.exe)
+        ;;
     *)
-        echo "usage: $0 test" >&2
+        echo "usage: $0 test|example" >&2
         exit 2
         ;;
 esac
