@@ -144,20 +144,23 @@ namespace dormetro.tds.Tests
         [Fact]
         public void ParameterizedInsertSendsBoolsAsDigitsAndNullsAsTheTypesDefault()
         {
-            Fresh("flags", "id bigint, flag varchar(1), qty int, note varchar(10)");
+            Fresh("flags", "id bigint, flag varchar(1), qty int, note text, ratio double, data varbinary(8)");
+            string longNote = new string('长', 6000);
             Run(db =>
             {
-                Assert.Equal(1, db.ExecuteInsertSQL("insert into flags values (@id, @flag, @qty, @note)", new List<ITFDbParameter>
+                Assert.Equal(1, db.ExecuteInsertSQL("insert into flags values (@id, @flag, @qty, @note, @ratio, @data)", new List<ITFDbParameter>
                 {
                     new ITFDbParameter("@id", 9000000000L, typeof(long)),
                     new ITFDbParameter("@flag", true, typeof(bool)),
                     new ITFDbParameter("@qty", DBNull.Value, typeof(int)),
-                    new ITFDbParameter("@note", DBNull.Value, typeof(string))
+                    new ITFDbParameter("@note", DBNull.Value, typeof(string)),
+                    new ITFDbParameter("@ratio", 0.5, typeof(double)),
+                    new ITFDbParameter("@data", new byte[] { 1, 2 }, typeof(byte[]))
                 }));
-                db.ExecuteInsertSQL("insert into flags (id, flag) values (@id, @flag)", new[] { new ITFDbParameter("@id", 1L, typeof(long)), new ITFDbParameter("@flag", false, typeof(bool)) });
+                db.ExecuteInsertSQL("insert into flags (id, flag, note) values (@id, @flag, @note)", new[] { new ITFDbParameter("@id", 1L, typeof(long)), new ITFDbParameter("@flag", false, typeof(bool)), new ITFDbParameter("@note", longNote, typeof(string)) });
                 DataTable read = db.SelectDataBySql("select * from flags order by id", "flags");
-                Assert.Equal(new object[] { 1L, "0", DBNull.Value, DBNull.Value }, read.Rows[0].ItemArray);
-                Assert.Equal(new object[] { 9000000000L, "1", 0, "" }, read.Rows[1].ItemArray);
+                Assert.Equal(new object[] { 1L, "0", DBNull.Value, longNote, DBNull.Value, DBNull.Value }, read.Rows[0].ItemArray);
+                Assert.Equal(new object[] { 9000000000L, "1", 0, "", 0.5, new byte[] { 1, 2 } }, read.Rows[1].ItemArray);
             });
         }
 
