@@ -21,7 +21,7 @@ static class Tds
 {
     public const byte IntN = 0x26, BitN = 0x68, FltN = 0x6D, DateTimeN = 0x6F, DecimalN = 0x6A, NumericN = 0x6C,
         NVarChar = 0xE7, NChar = 0xEF, BigVarChar = 0xA7, BigChar = 0xAF, BigVarBinary = 0xA5, BigBinary = 0xAD,
-        Variant = 0x62, Guid = 0x24, MoneyN = 0x6E, Null = 0x1F;
+        Variant = 0x62, Guid = 0x24, Null = 0x1F;
 
     // SQL_Latin1_General_CP1_CI_AS
     public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
@@ -33,8 +33,8 @@ static class Tds
     {
         0x30 or 0x32 => 1,
         0x34 => 2,
-        0x38 or 0x3B or 0x3A or 0x7A => 4,
-        0x7F or 0x3E or 0x3D or 0x3C => 8,
+        0x38 or 0x3B or 0x3A => 4,
+        0x7F or 0x3E or 0x3D => 8,
         Null => 0,
         _ => -1
     };
@@ -56,8 +56,6 @@ static class Tds
                     : BaseDate.AddDays(BitConverter.ToInt32(b, 0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(b, 4) / 0.3));
             case DecimalN: case NumericN:
                 return new decimal(BitConverter.ToInt32(b, 1), b.Length > 5 ? BitConverter.ToInt32(b, 5) : 0, b.Length > 9 ? BitConverter.ToInt32(b, 9) : 0, b[0] == 0, scale);
-            case MoneyN: case 0x3C: case 0x7A:
-                return (b.Length == 4 ? BitConverter.ToInt32(b) : ((long)BitConverter.ToInt32(b, 0) << 32) | BitConverter.ToUInt32(b, 4)) / 10000m;
             case Guid:
                 return new Guid(b);
             case NVarChar: case NChar:
