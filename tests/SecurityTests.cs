@@ -39,6 +39,15 @@ namespace dormetro.tds.Tests
         }
 
         [Fact]
+        public void QMSecurityRoundTripsCipherTextsThatEndInASpace()
+        {
+            Assert.EndsWith(" ", Encoding.Default.GetString(Convert.FromBase64String(QMSecurityHelper.Encrypt("Server=.;Pwd=03"))));
+            Assert.Equal("Server=.;Pwd=03", QMSecurityHelper.Decrypt(QMSecurityHelper.Encrypt("Server=.;Pwd=03")));
+            Assert.Equal("dd%ahkl ", QMSecurityHelper.EncryptTDS("sa@PassC"));
+            Assert.Equal("sa@PassC", QMSecurityHelper.DecryptTDS("dd%ahkl "));
+        }
+
+        [Fact]
         public void QMSecurityDecryptOfNonBase64Fails()
         {
             Exception ex = Assert.Throws<Exception>(() => QMSecurityHelper.Decrypt("not base64!"));

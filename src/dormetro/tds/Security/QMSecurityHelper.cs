@@ -139,7 +139,7 @@ namespace dormetro.tds.Security
                 {
                     string[] s = new string[95];
                     string resultStr1 = "";
-                    j = resultStr.Trim().Length;
+                    j = resultStr.Length;
                     string[] s1 = new string[j];
 
                     for (i = 0; i <= char1.Length - 1; i++)
@@ -200,7 +200,7 @@ namespace dormetro.tds.Security
                 int j, k, l;
                 string[] s = new string[95];
                 string password1 = "";
-                j = password.Trim().Length;
+                j = password.Length;
                 string[] s1 = new string[j];
 
                 for (int i = 0; i <= char1.Length - 1; i++)
@@ -222,7 +222,7 @@ namespace dormetro.tds.Security
 
                     l = k + i + 1;
 
-                    if (l > 94) l = l - 95;
+                    while (l > 94) l = l - 95;
 
                     s1[i] = s[l];
 
@@ -250,7 +250,7 @@ namespace dormetro.tds.Security
                 int j, k, l;
                 string[] s = new string[95];
                 string password1 = "";
-                j = password.Trim().Length;
+                j = password.Length;
                 string[] s1 = new string[j];
 
 
@@ -274,7 +274,7 @@ namespace dormetro.tds.Security
                         }
                     }
                     l = k - i - 1;
-                    if (l < 0) l = l + 95;
+                    while (l < 0) l = l + 95;
                     s1[i] = s[l];
                     password1 += s1[i];
                 }
