@@ -70,6 +70,9 @@ namespace dormetro.tds.Tests
             rc2.Encrypt(plain, encrypted);
             new RC2Helper("key-1").Decrypt(encrypted, decrypted);
             Assert.Equal(File.ReadAllBytes(plain), File.ReadAllBytes(decrypted));
+
+            RC2Helper chinese = new RC2Helper("密钥", "向量");
+            Assert.Equal("明文", chinese.Decrypt(chinese.Encrypt("明文")));
         }
 
         [Fact]

@@ -55,15 +55,17 @@ namespace dormetro.tds.Security
 
             int KeyLength = bytTemp.Length;
 
-            if (sTemp.Length > KeyLength)
+            //长度按UTF8字节计算，中文等多字节字符也得到合法长度
+            byte[] bytLegal = System.Text.Encoding.UTF8.GetBytes(sTemp);
+            if (bytLegal.Length > KeyLength)
             {
-                sTemp = sTemp.Substring(0, KeyLength);
+                Array.Resize(ref bytLegal, KeyLength);
             }
-            else if (sTemp.Length < KeyLength)
+            else if (bytLegal.Length < KeyLength)
             {
-                sTemp = sTemp.PadRight(KeyLength, ' ');
+                bytLegal = System.Text.Encoding.UTF8.GetBytes(sTemp.PadRight(sTemp.Length + KeyLength - bytLegal.Length, ' '));
             }
-            return System.Text.Encoding.UTF8.GetBytes(sTemp);
+            return bytLegal;
         }
 
 
@@ -78,15 +80,17 @@ namespace dormetro.tds.Security
 
             int IVLength = bytTemp.Length;
 
-            if (sTemp.Length > IVLength)
+            //长度按UTF8字节计算，中文等多字节字符也得到合法长度
+            byte[] bytLegal = System.Text.Encoding.UTF8.GetBytes(sTemp);
+            if (bytLegal.Length > IVLength)
             {
-                sTemp = sTemp.Substring(0, IVLength);
+                Array.Resize(ref bytLegal, IVLength);
             }
-            else if (sTemp.Length < IVLength)
+            else if (bytLegal.Length < IVLength)
             {
-                sTemp = sTemp.PadRight(IVLength, ' ');
+                bytLegal = System.Text.Encoding.UTF8.GetBytes(sTemp.PadRight(sTemp.Length + IVLength - bytLegal.Length, ' '));
             }
-            return System.Text.Encoding.UTF8.GetBytes(sTemp);
+            return bytLegal;
         }
 
 
