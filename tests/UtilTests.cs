@@ -122,6 +122,7 @@ namespace dormetro.tds.Tests
             Assert.Equal(2.34m, GlobalClass.Round(2.344m, 2));
             Assert.Equal(-2.34m, GlobalClass.Round(-2.345m, 2));
             Assert.Equal(-2.34m, GlobalClass.Round(-2.344m, 2));
+            Assert.Equal(-1.3m, GlobalClass.Round(-1.26m, 1));
         }
     }
 }

@@ -135,7 +135,9 @@ namespace dormetro.tds.Common
         {
             if (d < 0)
             {
-                return Math.Round(d + (5 / Convert.ToDecimal(Math.Pow(10, decimals + 1))), decimals, MidpointRounding.AwayFromZero);
+                //负数按最小单位加0.5后向下取整：-1.26→-1.3，-2.345→-2.34
+                decimal unit = Convert.ToDecimal(Math.Pow(10, -decimals));
+                return Math.Floor(d / unit + 0.5m) * unit;
             }
             else
             {
