@@ -88,6 +88,31 @@ namespace dormetro.tds.Tests
             Assert.Null(ignoreCase.Other);
         }
 
+        public class Order
+        {
+            public string Name { get; set; }
+            public int Count { get; set; }
+            public string Item { get; set; }
+            public string Other { get; set; }
+        }
+
+        public class OrderView
+        {
+            public int Name { get; set; }
+            public int Count { get { return 7; } }
+            public string this[int index] { get { return null; } set { } }
+            public string Other { get; set; }
+        }
+
+        [Fact]
+        public void TransObjectSkipsReadOnlyDifferentlyTypedAndIndexedProperties()
+        {
+            OrderView view = ReflectionHelper.TransObject<OrderView, Order>(new Order { Name = "n", Count = 3, Item = "i", Other = "o" });
+            Assert.Equal("o", view.Other);
+            Assert.Equal(0, view.Name);
+            Assert.Equal(7, view.Count);
+        }
+
         [Fact]
         public void StreamCopyResetsAndKeepsThePositionOrReadsOnFromIt()
         {

@@ -147,10 +147,18 @@ namespace dormetro.tds.Common.Util
 
                 foreach (var prop in toMap)
                 {
-                    if (fromMap.ContainsKey(prop.Key))
+                    //索引器不复制
+                    if (fromMap.ContainsKey(prop.Key) && prop.Value.GetIndexParameters().Length == 0 && fromMap[prop.Key].GetIndexParameters().Length == 0)
                     {
                         proFrom = fromMap[prop.Key];
-                        prop.Value.SetValue(result, proFrom.GetValue(obj, null), null);
+                        try
+                        {
+                            prop.Value.SetValue(result, proFrom.GetValue(obj, null), null);
+                        }
+                        catch (ArgumentException)
+                        {
+                            //只读或类型不同的属性不复制
+                        }
                     }
                 }
             }
