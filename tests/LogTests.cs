@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using dormetro.tds.Common.Exceptions;
 using dormetro.tds.Common.Log;
 using log4net;
@@ -32,6 +33,13 @@ namespace dormetro.tds.Tests
             Assert.Equal(new[] { "info line" }, NewLines(LogFile("FileInfoInfo.log"), () => FileLogHelper.Info("info line")));
             Assert.Equal(new[] { "warn line" }, NewLines(LogFile("FileWaringInfo.log"), () => FileLogHelper.Waring("warn line")));
             Assert.Equal(new[] { "error line" }, NewLines(LogFile("FileErrorInfo.log"), () => FileLogHelper.Error("error line")));
+        }
+
+        [Fact]
+        public void FileLogFromSeveralThreadsAtOnceKeepsEveryLine()
+        {
+            string[] lines = NewLines(LogFile("FileInfoInfo.log"), () => Parallel.For(0, 400, i => FileLogHelper.Info("parallel line")));
+            Assert.Equal(400, lines.Count(l => l == "parallel line"));
         }
 
         [Fact]

@@ -21,6 +21,9 @@ namespace dormetro.tds.Common.Log
 
         private static string _RootPath = "";
 
+        //多个线程同时写日志时，逐个打开文件
+        private static readonly object _FileLock = new object();
+
         public static bool IsDebugMode
         {
             get
@@ -133,8 +136,11 @@ namespace dormetro.tds.Common.Log
             if (IsDebugEnabled)
             {
                 // Each line ends with "\n" only, not Environment.NewLine. Each call opens, appends
-                // to and closes the file.
-                File.AppendAllText(_LogFilePath, content + "\n");
+                // to and closes the file, one thread at a time.
+                lock (_FileLock)
+                {
+                    File.AppendAllText(_LogFilePath, content + "\n");
+                }
             }
         }
 
@@ -143,7 +149,10 @@ namespace dormetro.tds.Common.Log
         {
             if (IsInfoEnabled)
             {
-                File.AppendAllText(_InfoFilePath, content + "\n");
+                lock (_FileLock)
+                {
+                    File.AppendAllText(_InfoFilePath, content + "\n");
+                }
             }
         }
 
@@ -158,11 +167,14 @@ namespace dormetro.tds.Common.Log
             {
                 // When ex is not null, its message and stack trace follow the content as separate
                 // appends, giving three lines. When ex is null, only the content is written.
-                File.AppendAllText(_ErrorFilePath, content + "\n");
-                if (ex != null)
+                lock (_FileLock)
                 {
-                    File.AppendAllText(_ErrorFilePath, ex.Message + "\n");
-                    File.AppendAllText(_ErrorFilePath, ex.StackTrace + "\n");
+                    File.AppendAllText(_ErrorFilePath, content + "\n");
+                    if (ex != null)
+                    {
+                        File.AppendAllText(_ErrorFilePath, ex.Message + "\n");
+                        File.AppendAllText(_ErrorFilePath, ex.StackTrace + "\n");
+                    }
                 }
             }
         }
@@ -179,11 +191,14 @@ namespace dormetro.tds.Common.Log
         {
             if (IsWarnEnabled)
             {
-                File.AppendAllText(_WaringFilePath, content + "\n");
-                if (ex != null)
+                lock (_FileLock)
                 {
-                    File.AppendAllText(_WaringFilePath, ex.Message + "\n");
-                    File.AppendAllText(_WaringFilePath, ex.StackTrace + "\n");
+                    File.AppendAllText(_WaringFilePath, content + "\n");
+                    if (ex != null)
+                    {
+                        File.AppendAllText(_WaringFilePath, ex.Message + "\n");
+                        File.AppendAllText(_WaringFilePath, ex.StackTrace + "\n");
+                    }
                 }
             }
         }
