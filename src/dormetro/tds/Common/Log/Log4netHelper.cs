@@ -2,6 +2,7 @@ using System;
 using dormetro.tds.Common.Exceptions;
 using dormetro.tds.Common;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using log4net;
 using dormetro.tds.Common.Log;
 
@@ -26,6 +27,8 @@ namespace dormetro.tds.Common.Log
         /// </summary>
         /// <param name="objType"></param>
         /// <returns></returns>
+        //多个线程同时增加类型时逐个进行
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static Log4netHelper Log(Type objType)
         {
             if (objType != null)
