@@ -34,8 +34,8 @@ namespace dormetro.tds.Common.Util
             int vIdx = vContentType.ToUpper().IndexOf("CHARSET=");
             if (vIdx > -1)
             {
-                string vCharset = vContentType.Substring(vIdx + "CHARSET=".Length).Trim();
-                return Encoding.GetEncoding(vCharset.Trim(';'));
+                string vCharset = vContentType.Substring(vIdx + "CHARSET=".Length).Split(';')[0].Trim();
+                return Encoding.GetEncoding(vCharset.Trim('"'));
             }
             else
             {
