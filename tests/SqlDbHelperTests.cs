@@ -124,6 +124,14 @@ namespace dormetro.tds.Tests
             SqlDbHelperITF closed = new SqlDbHelperITF(ConnStr);
             Assert.True(closed.MegerDataTableToDb(People(new object[] { 1, "updated", 2m, DateTime.Today }, new object[] { 2, "inserted", 3m, DateTime.Today })));
             Assert.Equal(new[] { "updated", "inserted" }, Names("select name from people order by id"));
+
+            Run(db =>
+            {
+                db.Begin();
+                Assert.True(db.MegerDataTableToDb(People(new object[] { 2, "in a transaction", 4m, DateTime.Today }, new object[] { 3, "third", 5m, DateTime.Today })));
+                db.Commit();
+            });
+            Assert.Equal(new[] { "updated", "in a transaction", "third" }, Names("select name from people order by id"));
         }
 
         [Fact]

@@ -378,11 +378,25 @@ namespace TDSV2.Common.DBTransfer
             bool success = true;
             DataTable existData = new DataTable();
             DataTable notExistData = new DataTable();
+            //调用方已打开连接（如在事务中）时沿用，不再打开和关闭
+            bool closed = this._Conn.State == ConnectionState.Closed;
             this.SplitDataTable(table, out existData, out notExistData);
-            this._Conn.Open();
-            this.UpdateDataTableToDb(existData);
-            this.InsertDataTableToDb(notExistData);
-            this._Conn.Close();
+            if (closed)
+            {
+                this._Conn.Open();
+            }
+            try
+            {
+                this.UpdateDataTableToDb(existData);
+                this.InsertDataTableToDb(notExistData);
+            }
+            finally
+            {
+                if (closed)
+                {
+                    this._Conn.Close();
+                }
+            }
             return success;
         }
 
@@ -391,6 +405,7 @@ namespace TDSV2.Common.DBTransfer
             bool success = true;
             string selectSql = "select count(1) from " + inTable.TableName;
             int existRow = 0;
+            bool closed = this._Conn.State == ConnectionState.Closed;
             this.CheckTablePrimaryKey(inTable);
             existData = inTable.Copy();
             notExistData = inTable.Copy();
@@ -431,8 +446,21 @@ namespace TDSV2.Common.DBTransfer
                         MessageBoxHelper.MessageBoxError(ex.ToString());
                     }
                 }
-                this._Conn.Open();
-                existRow = (int)command.ExecuteScalar();
+                if (closed)
+                {
+                    this._Conn.Open();
+                }
+                try
+                {
+                    existRow = (int)command.ExecuteScalar();
+                }
+                finally
+                {
+                    if (closed)
+                    {
+                        this._Conn.Close();
+                    }
+                }
                 if (existRow > 0)
                 {
                     existData.ImportRow(row);
@@ -441,7 +469,6 @@ namespace TDSV2.Common.DBTransfer
                 {
                     notExistData.ImportRow(row);
                 }
-                this._Conn.Close();
             }
             return success;
         }
