@@ -212,6 +212,12 @@ namespace dormetro.tds.Tests
                 Assert.Equal(new object[] { 21, 42 }, result.Tables[0].Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r[0])).Cast<object>().ToArray());
                 Assert.Equal(42, outputs["@p_out"]);
                 Assert.Equal(0, returnValue);
+
+                outputs["@p_out"] = null;
+                Assert.True(((DbHelperITF)db).CallProcedure("double_it", inputs, ref outputs));
+                Assert.Equal(42, outputs["@p_out"]);
+                Assert.True(((DbHelperITF)db).CallProcedure("double_it", new Dictionary<string, object> { { "@p_in", null } }, ref outputs));
+                Assert.Equal(DBNull.Value, outputs["@p_out"]);
             });
         }
     }

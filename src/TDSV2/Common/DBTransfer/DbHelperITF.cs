@@ -259,9 +259,11 @@ namespace TDSV2.Common.DBTransfer
                 {
                     para = command.CreateParameter();
                     para.ParameterName = paraname;
-                    para.DbType = GetDbTypeByObjectType(paraList[paraname].GetType());
+                    //初值为null的参数按DBNull传入
+                    object value = paraList[paraname] ?? DBNull.Value;
+                    para.DbType = GetDbTypeByObjectType(value.GetType());
                     para.Direction = paraType;
-                    para.Value = paraList[paraname];
+                    para.Value = value;
                     command.Parameters.Add(para);
                 }
             }
