@@ -225,13 +225,15 @@ namespace dormetro.tds.Security
         //加密文件
         public void Encrypt(string inFileName, string outFileName)
         {
+            System.IO.FileStream fin = null;
+            System.IO.FileStream fout = null;
             try
             {
                 //输入流
-                System.IO.FileStream fin = new System.IO.FileStream(inFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+                fin = new System.IO.FileStream(inFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 
                 //输出流
-                System.IO.FileStream fout = new System.IO.FileStream(outFileName, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
+                fout = new System.IO.FileStream(outFileName, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
 
                 fout.SetLength(0);
 
@@ -274,6 +276,11 @@ namespace dormetro.tds.Security
             {
                 throw new System.Exception("在文件加密的时候出现错误！错误提示： \n" + ret.Message);
             }
+            finally
+            {
+                if (fout != null) fout.Close();
+                if (fin != null) fin.Close();
+            }
 
         }
 
@@ -282,13 +289,15 @@ namespace dormetro.tds.Security
         //Decrypt File
         public void Decrypt(string inFileName, string outFileName)
         {
+            System.IO.FileStream fin = null;
+            System.IO.FileStream fout = null;
             try
             {
                 //input stream
-                System.IO.FileStream fin = new System.IO.FileStream(inFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+                fin = new System.IO.FileStream(inFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 
                 //output stream
-                System.IO.FileStream fout = new System.IO.FileStream(outFileName, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
+                fout = new System.IO.FileStream(outFileName, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
 
                 fout.SetLength(0);
 
@@ -331,6 +340,11 @@ namespace dormetro.tds.Security
             catch (System.Exception ret)
             {
                 throw new System.Exception("在文件解密的时候出现错误！错误提示： \n" + ret.Message);
+            }
+            finally
+            {
+                if (fout != null) fout.Close();
+                if (fin != null) fin.Close();
             }
 
 
