@@ -79,28 +79,38 @@ namespace dormetro.tds.Security
         public void Encrypt(string inFileName, string outFileName, string PublicKey)
         {
             rsa.FromXmlString(PublicKey);
-            FileStream infs = new FileStream(inFileName, FileMode.Open, FileAccess.Read);
-            FileStream outfs = new FileStream(outFileName, FileMode.OpenOrCreate, FileAccess.Write);
-            // OpenOrCreate keeps an existing file's bytes, so truncating here stops old data from
-            // remaining after the new output.
-            outfs.SetLength(0);
-            // PKCS#1 v1.5 padding uses 11 bytes, so a 1024-bit key allows 117 plaintext bytes per
-            // block, and each block encrypts to 128 bytes.
-            int blockSize = rsa.KeySize / 8 - 11;
-            byte[] buffer = new byte[blockSize];
-            long all = 0;
-            long bytesLen = infs.Length;
-            while (all < bytesLen)
+            FileStream infs = null;
+            FileStream outfs = null;
+            try
             {
-                int m = infs.Read(buffer, 0, blockSize);
-                byte[] chunk = new byte[m];
-                Array.Copy(buffer, chunk, m);
-                byte[] b = rsa.Encrypt(chunk, false);
-                outfs.Write(b, 0, b.Length);
-                all += m;
+                infs = new FileStream(inFileName, FileMode.Open, FileAccess.Read);
+                outfs = new FileStream(outFileName, FileMode.OpenOrCreate, FileAccess.Write);
+                // OpenOrCreate keeps an existing file's bytes, so truncating here stops old data from
+                // remaining after the new output.
+                outfs.SetLength(0);
+                // PKCS#1 v1.5 padding uses 11 bytes, so a 1024-bit key allows 117 plaintext bytes per
+                // block, and each block encrypts to 128 bytes.
+                int blockSize = rsa.KeySize / 8 - 11;
+                byte[] buffer = new byte[blockSize];
+                long all = 0;
+                long bytesLen = infs.Length;
+                while (all < bytesLen)
+                {
+                    int m = infs.Read(buffer, 0, blockSize);
+                    byte[] chunk = new byte[m];
+                    Array.Copy(buffer, chunk, m);
+                    byte[] b = rsa.Encrypt(chunk, false);
+                    outfs.Write(b, 0, b.Length);
+                    all += m;
+                }
+                outfs.Close();
+                infs.Close();
             }
-            outfs.Close();
-            infs.Close();
+            finally
+            {
+                if (outfs != null) outfs.Close();
+                if (infs != null) infs.Close();
+            }
         }
 
         /// <summary>
@@ -138,27 +148,37 @@ namespace dormetro.tds.Security
         public void Decrypt(string inFileName, string outFileName, string PrivateKey)
         {
             rsa.FromXmlString(PrivateKey);           
-            FileStream infs = new FileStream(inFileName, FileMode.Open, FileAccess.Read);
-            FileStream outfs = new FileStream(outFileName, FileMode.OpenOrCreate, FileAccess.Write);
-            outfs.SetLength(0);
-            // Reads whole ciphertext blocks of KeySize/8 bytes, the size each block takes in the
-            // file Encrypt, for example 128 for a 1024-bit key. The file must come from the file
-            // Encrypt with the same key size.
-            int blockSize = rsa.KeySize / 8;
-            byte[] buffer = new byte[blockSize];
-            long all = 0;
-            long bytesLen = infs.Length;
-            while (all < bytesLen)
+            FileStream infs = null;
+            FileStream outfs = null;
+            try
             {
-                int m = infs.Read(buffer, 0, blockSize);
-                byte[] chunk = new byte[m];
-                Array.Copy(buffer, chunk, m);
-                byte[] b = rsa.Decrypt(chunk, false);
-                outfs.Write(b, 0, b.Length);
-                all += m;
+                infs = new FileStream(inFileName, FileMode.Open, FileAccess.Read);
+                outfs = new FileStream(outFileName, FileMode.OpenOrCreate, FileAccess.Write);
+                outfs.SetLength(0);
+                // Reads whole ciphertext blocks of KeySize/8 bytes, the size each block takes in the
+                // file Encrypt, for example 128 for a 1024-bit key. The file must come from the file
+                // Encrypt with the same key size.
+                int blockSize = rsa.KeySize / 8;
+                byte[] buffer = new byte[blockSize];
+                long all = 0;
+                long bytesLen = infs.Length;
+                while (all < bytesLen)
+                {
+                    int m = infs.Read(buffer, 0, blockSize);
+                    byte[] chunk = new byte[m];
+                    Array.Copy(buffer, chunk, m);
+                    byte[] b = rsa.Decrypt(chunk, false);
+                    outfs.Write(b, 0, b.Length);
+                    all += m;
+                }
+                outfs.Close();
+                infs.Close();
             }
-            outfs.Close();
-            infs.Close();
+            finally
+            {
+                if (outfs != null) outfs.Close();
+                if (infs != null) infs.Close();
+            }
         }
     }
 }
