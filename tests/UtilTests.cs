@@ -121,11 +121,11 @@ namespace dormetro.tds.Tests
             MemoryStream to = new MemoryStream();
             StreamHelper.Copy(from, to, Encoding.UTF8);
             Assert.Equal(2, from.Position);
-            Assert.Equal("abc文" + Environment.NewLine, Encoding.UTF8.GetString(to.ToArray()).TrimStart('\uFEFF'));
+            Assert.Equal("abc文", Encoding.UTF8.GetString(to.ToArray()).TrimStart('\uFEFF'));
 
             MemoryStream rest = new MemoryStream();
             StreamHelper.Copy(from, rest, Encoding.UTF8, StreamHelper.StreamPositionState.NoReset);
-            Assert.Equal("c文" + Environment.NewLine, Encoding.UTF8.GetString(rest.ToArray()).TrimStart('\uFEFF'));
+            Assert.Equal("c文", Encoding.UTF8.GetString(rest.ToArray()).TrimStart('\uFEFF'));
         }
 
         [Fact]

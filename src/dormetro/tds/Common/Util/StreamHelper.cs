@@ -43,7 +43,7 @@ namespace dormetro.tds.Common.Util
             TextReader tr = new StreamReader(from, streamEnCode);
             TextWriter tw = new StreamWriter(to, streamEnCode);
 
-            tw.WriteLine(tr.ReadToEnd());
+            tw.Write(tr.ReadToEnd());
             tw.Flush();
 
             if (resetFlag == StreamPositionState.Reset)
