@@ -17,7 +17,7 @@ namespace dormetro.tds.Common.Util
 
         public static void Copy(Stream from, Stream to, Encoding streamEnCode)
         {
-            if (from.GetType().FullName == "System.Net.ConnectStream")
+            if (!from.CanSeek)
             {
                 Copy(from, to, streamEnCode, StreamPositionState.NoReset);
             }
