@@ -24,6 +24,11 @@ namespace dormetro.tds.Security
             PropertyInfo[] propertys = typeof(T).GetProperties();
             foreach (PropertyInfo pro in propertys)
             {
+                //索引器不加密
+                if (pro.GetIndexParameters().Length > 0)
+                {
+                    continue;
+                }
                 Type type = pro.PropertyType;
                 object value = pro.GetValue(obj, null);//获取实体指定对象的属性值
                 object tmpValue = Encrypt(value);//加密
@@ -47,6 +52,11 @@ namespace dormetro.tds.Security
             PropertyInfo[] propertys = typeof(T).GetProperties();
             foreach (PropertyInfo pro in propertys)
             {
+                //索引器不解密
+                if (pro.GetIndexParameters().Length > 0)
+                {
+                    continue;
+                }
                 Type type = pro.PropertyType;
                 object value = pro.GetValue(obj, null);//获取实体指定对象的属性值
                 object tmpValue = Decrypt(value);//解密

@@ -39,7 +39,11 @@ namespace dormetro.tds.Common.Util
 
                 foreach (PropertyInfo pro in proArr)
                 {
-                    sb.AppendLine(pro.Name + ":" + pro.GetValue(obj, null));
+                    //索引器不输出
+                    if (pro.GetIndexParameters().Length == 0)
+                    {
+                        sb.AppendLine(pro.Name + ":" + pro.GetValue(obj, null));
+                    }
                 }
             }
 
