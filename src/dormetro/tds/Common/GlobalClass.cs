@@ -12,7 +12,7 @@ namespace dormetro.tds.Common
         private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
 
         [DllImport("kernel32")]
-        private static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int siae, string filePath);
+        private static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
 
         /// <summary>
         /// 读配置文件
@@ -29,9 +29,7 @@ namespace dormetro.tds.Common
                 return "null";
             }
 
-            string section = strSection;
-            string key = strKey;
-            int i = GetPrivateProfileString(section, key, "null", strTemp, 255, sFileName);
+            GetPrivateProfileString(strSection, strKey, "null", strTemp, strTemp.Capacity, sFileName);
             return strTemp.ToString();
 
         }
@@ -49,10 +47,7 @@ namespace dormetro.tds.Common
                 ostream.Close();
             }
 
-            string section = strSection;
-            string key = strKey;
-            string val = strValue;
-            WritePrivateProfileString(section, key, val, sFileName);
+            WritePrivateProfileString(strSection, strKey, strValue, sFileName);
         }
 
         /// <summary>
@@ -64,35 +59,27 @@ namespace dormetro.tds.Common
         public static string GetStringFromini(string configFileName, string strSection, string strKey)
         {
             StringBuilder strTemp = new StringBuilder(255);
-            string sFileName = configFileName;
             if (!File.Exists(configFileName))
             {
                 return "";
             }
-            string section = strSection;
-            string key = strKey;
-            int i = GetPrivateProfileString(section, key, "null", strTemp, 255, sFileName);
+            GetPrivateProfileString(strSection, strKey, "null", strTemp, strTemp.Capacity, configFileName);
             return strTemp.ToString();
 
         }
         public static void SetStringToini(string configFileName, string strSection, string strKey, string strValue)
         {
-            string sFileName = configFileName;
-
             //// 如果配置文件不存在,以默认文件名建立
-            if (!File.Exists(sFileName))
+            if (!File.Exists(configFileName))
             {
-                Stream ostream = new FileStream(sFileName, FileMode.CreateNew, FileAccess.Write);
+                Stream ostream = new FileStream(configFileName, FileMode.CreateNew, FileAccess.Write);
                 StreamWriter swriter = new StreamWriter(ostream);
                 swriter.WriteLine("[" + strSection + "]");
                 swriter.Close();
                 ostream.Close();
             }
 
-            string section = strSection;
-            string key = strKey;
-            string val = strValue;
-            WritePrivateProfileString(section, key, val, sFileName);
+            WritePrivateProfileString(strSection, strKey, strValue, configFileName);
         }
 
         /// <summary>
@@ -112,7 +99,7 @@ namespace dormetro.tds.Common
                     value = (Int16)0;
                     break;
                 case "Int32":
-                    value = (Int32)0;
+                    value = 0;
                     break;
                 case "Int64":
                     value = (Int64)0;
@@ -121,10 +108,10 @@ namespace dormetro.tds.Common
                     value = (Decimal)0;
                     break;
                 case "DateTime":
-                    value = (DateTime)new DateTime();
+                    value = new DateTime();
                     break;
                 case "Boolean":
-                    value = (Boolean)false;
+                    value = false;
                     break;
             }
             return value;
