@@ -7,7 +7,7 @@ namespace dormetro.tds.Security
 
     public class QMSecurityHelper
     {
-        private static string char1 = "`1234567890-=~!@#$%^&*()_+qwertyuiop[]\\QWERTYUIOP{}|asdfghjkl;ASDFGHJKL:zxcvbnm,./ZXCVBNM<>? '\"";
+        private static string _CharTable = "`1234567890-=~!@#$%^&*()_+qwertyuiop[]\\QWERTYUIOP{}|asdfghjkl;ASDFGHJKL:zxcvbnm,./ZXCVBNM<>? '\"";
 
         /// <summary>
         /// 加密字符串
@@ -46,15 +46,15 @@ namespace dormetro.tds.Security
 
                 foreach (string resultStr in strGroupList)
                 {
-                    m = char1.Length;
+                    m = _CharTable.Length;
                     string[] s = new string[m];
                     string resultStr1 = "";
                     j = resultStr.Trim().Length;
                     string[] s1 = new string[j];
 
-                    for (i = 0; i <= char1.Length - 1; i++)
+                    for (i = 0; i <= _CharTable.Length - 1; i++)
                     {
-                        s[i] = char1.Substring(i, 1);
+                        s[i] = _CharTable.Substring(i, 1);
                     }
 
                     for (i = 0; i <= j - 1; i++)
@@ -137,21 +137,21 @@ namespace dormetro.tds.Security
 
                 foreach (string resultStr in strGroupList)
                 {
-                    string[] s = new string[95];
+                    string[] s = new string[_CharTable.Length];
                     string resultStr1 = "";
                     j = resultStr.Length;
                     string[] s1 = new string[j];
 
-                    for (i = 0; i <= char1.Length - 1; i++)
+                    for (i = 0; i <= _CharTable.Length - 1; i++)
                     {
-                        s[i] = char1.Substring(i, 1);
+                        s[i] = _CharTable.Substring(i, 1);
                     }
 
                     for (i = 0; i <= j - 1; i++)
                     {
                         s1[i] = resultStr.Substring(i, 1);
 
-                        for (k = 0; k <= 94; k++)
+                        for (k = 0; k <= _CharTable.Length - 1; k++)
                         {
                             if (s1[i] == s[k])
                             {
@@ -161,7 +161,7 @@ namespace dormetro.tds.Security
 
                         l = k - i - 1;
 
-                        if (l < 0) l = l + 95;
+                        if (l < 0) l = l + _CharTable.Length;
 
                         s1[i] = s[l];
 
@@ -198,21 +198,21 @@ namespace dormetro.tds.Security
                 }
 
                 int j, k, l;
-                string[] s = new string[95];
+                string[] s = new string[_CharTable.Length];
                 string password1 = "";
                 j = password.Length;
                 string[] s1 = new string[j];
 
-                for (int i = 0; i <= char1.Length - 1; i++)
+                for (int i = 0; i <= _CharTable.Length - 1; i++)
                 {
-                    s[i] = char1.Substring(i, 1);
+                    s[i] = _CharTable.Substring(i, 1);
                 }
 
                 for (int i = 0; i <= j - 1; i++)
                 {
                     s1[i] = password.Substring(i, 1);
 
-                    for (k = 0; k <= 94; k++)
+                    for (k = 0; k <= _CharTable.Length - 1; k++)
                     {
                         if (s1[i] == s[k])
                         {
@@ -222,7 +222,7 @@ namespace dormetro.tds.Security
 
                     l = k + i + 1;
 
-                    while (l > 94) l = l - 95;
+                    while (l > _CharTable.Length - 1) l = l - _CharTable.Length;
 
                     s1[i] = s[l];
 
@@ -248,15 +248,15 @@ namespace dormetro.tds.Security
                 }
 
                 int j, k, l;
-                string[] s = new string[95];
+                string[] s = new string[_CharTable.Length];
                 string password1 = "";
                 j = password.Length;
                 string[] s1 = new string[j];
 
 
-                for (int i = 0; i <= char1.Length - 1; i++)
+                for (int i = 0; i <= _CharTable.Length - 1; i++)
                 {
-                    s[i] = char1.Substring(i, 1);
+                    s[i] = _CharTable.Substring(i, 1);
                 }
 
 
@@ -266,7 +266,7 @@ namespace dormetro.tds.Security
                     s1[i] = password.Substring(i, 1);
 
 
-                    for (k = 0; k <= 94; k++)
+                    for (k = 0; k <= _CharTable.Length - 1; k++)
                     {
                         if (s1[i] == s[k])
                         {
@@ -274,7 +274,7 @@ namespace dormetro.tds.Security
                         }
                     }
                     l = k - i - 1;
-                    while (l < 0) l = l + 95;
+                    while (l < 0) l = l + _CharTable.Length;
                     s1[i] = s[l];
                     password1 += s1[i];
                 }
