@@ -257,7 +257,7 @@ namespace dormetro.tds.Security
                 //读取加密
                 while (rdlen < totlen)
                 {
-                    len = fin.Read(bin, 0, 100);
+                    len = fin.Read(bin, 0, bin.Length);
                     cs.Write(bin, 0, len);
                     rdlen = rdlen + len;
 
@@ -320,7 +320,7 @@ namespace dormetro.tds.Security
                 //read & write
                 while (rdlen < totlen)
                 {
-                    len = fin.Read(bin, 0, 100);
+                    len = fin.Read(bin, 0, bin.Length);
 
                     cs.Write(bin, 0, len);
 
