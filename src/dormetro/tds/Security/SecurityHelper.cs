@@ -29,7 +29,6 @@ namespace dormetro.tds.Security
                 {
                     continue;
                 }
-                Type type = pro.PropertyType;
                 object value = pro.GetValue(obj, null);//获取实体指定对象的属性值
                 object tmpValue = Encrypt(value);//加密
                 pro.SetValue(temobj, tmpValue, null);//设置加密后的属性值
@@ -57,7 +56,6 @@ namespace dormetro.tds.Security
                 {
                     continue;
                 }
-                Type type = pro.PropertyType;
                 object value = pro.GetValue(obj, null);//获取实体指定对象的属性值
                 object tmpValue = Decrypt(value);//解密
                 pro.SetValue(temobj, tmpValue, null);//设置解密后的属性值
