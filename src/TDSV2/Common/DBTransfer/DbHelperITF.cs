@@ -13,7 +13,7 @@ namespace TDSV2.Common.DBTransfer
         protected string _ConnStr = "";
         protected DbConnection _Conn = null;
         protected DbTransaction _Tran = null;
-        protected char _PrepareChar = (char)(':');
+        protected char _PrepareChar = ':';
         protected ITFDbType dbType;
         protected DbHelperITF()
         {
@@ -210,13 +210,11 @@ namespace TDSV2.Common.DBTransfer
 
         protected void CreateSqlParaList(DbCommand command, ITFDbParameter[] parameterList)
         {
-            ITFDbParameter para1 = null;
             ITFDbParameter para2 = null;
             DbParameter para = null;
             foreach (ITFDbParameter parameter in parameterList)
             {
-                para1 = parameter;
-                para2 = para1;
+                para2 = parameter;
                 para = command.CreateParameter();
                 this.SetParameterValueByType(ref para2);
                 para.ParameterName = parameter.ParameterName;
