@@ -226,24 +226,24 @@ namespace TDSV2.Common.DBTransfer
         /// <summary>
         /// 空值取类型默认值  bool类型转成字符串1或0
         /// </summary>
-        /// <param name="parmaeter"></param>
-        private void SetParameterValueByType(ref ITFDbParameter parmaeter)
+        /// <param name="parameter"></param>
+        private void SetParameterValueByType(ref ITFDbParameter parameter)
         {
-            if (parmaeter.ParameterValue == System.DBNull.Value)
+            if (parameter.ParameterValue == System.DBNull.Value)
             {
-                parmaeter.ParameterValue = GlobalClass.GetDefaultValue(parmaeter.ParameterType);
+                parameter.ParameterValue = GlobalClass.GetDefaultValue(parameter.ParameterType);
                 return;
             }
-            if (parmaeter.ParameterType == typeof(bool))
+            if (parameter.ParameterType == typeof(bool))
             {
-                parmaeter.ParameterType = typeof(string);
-                if (Convert.ToBoolean(parmaeter.ParameterValue) == true)
+                parameter.ParameterType = typeof(string);
+                if (Convert.ToBoolean(parameter.ParameterValue) == true)
                 {
-                    parmaeter.ParameterValue = "1";
+                    parameter.ParameterValue = "1";
                 }
                 else
                 {
-                    parmaeter.ParameterValue = "0";
+                    parameter.ParameterValue = "0";
                 }
             }
 

@@ -254,10 +254,10 @@ namespace TDSV2.Common.DBTransfer
         {
             return IsExistsDataInDb(vSql, listValues.ToArray());
         }
-        public bool IsExistsDataInDb(string vSql, ITFDbParameter parmaeter)
+        public bool IsExistsDataInDb(string vSql, ITFDbParameter parameter)
         {
             DbCommand command = CreateCommandSql(vSql);
-            this.CreateSqlParaList(command, new ITFDbParameter[1]{parmaeter});
+            this.CreateSqlParaList(command, new ITFDbParameter[1]{parameter});
             if ((int)command.ExecuteScalar() > 0)
             {
                 return true;
