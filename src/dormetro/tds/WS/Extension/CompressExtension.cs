@@ -10,13 +10,11 @@ namespace dormetro.tds.WS.Extension
 {
     public class CompressExtension : SoapExtension
     {
-        // Fields
         private Stream _workStream;
         private Stream _oldStream;
         private int _compressLevel;
         private static readonly int _DEFAULTLEVEL = 9;
 
-        // Methods
         public override Stream ChainStream(Stream stream)
         {
             this._oldStream = stream;
