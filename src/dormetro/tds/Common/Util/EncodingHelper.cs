@@ -44,9 +44,9 @@ namespace dormetro.tds.Common.Util
 
         }
 
-        public static Encoding GetEncodingByStr(string chartsetStr)
+        public static Encoding GetEncodingByStr(string charsetStr)
         {
-            return Encoding.GetEncoding(chartsetStr);
+            return Encoding.GetEncoding(charsetStr);
         }
         #endregion
 
