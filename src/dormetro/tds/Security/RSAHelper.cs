@@ -122,10 +122,10 @@ namespace dormetro.tds.Security
         public string Decrypt(string Source, string PrivateKey)
         { 
             rsa.FromXmlString(PrivateKey);
-            byte[] cipherbytes = rsa.Decrypt(Convert.FromBase64String(Source), false);
+            byte[] plainbytes = rsa.Decrypt(Convert.FromBase64String(Source), false);
             // The decrypted bytes are returned as Base64, matching the Base64 input of the string
             // Encrypt.
-            return Convert.ToBase64String(cipherbytes);
+            return Convert.ToBase64String(plainbytes);
         }
 
         /// <summary>
