@@ -207,7 +207,7 @@ namespace dormetro.tds.Common
 
             vstr = vstr + "\n\n" + CommonControlSource.ReturnInfoByCode(53);
 
-            DialogResult dr = MessageBox.Show(vstr, MESSAGEBOXCAPTION, MessageBoxButtons.YesNo, MessageBoxIcon.Hand);
+            MessageBox.Show(vstr, MESSAGEBOXCAPTION, MessageBoxButtons.YesNo, MessageBoxIcon.Hand);
         }
 
         public static DialogResult MessageBoxYesNo(int code, Exception ex)
